@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using Zentevik.GALNENIA.SpeechExec.Trace;
+
+namespace SEESpKitSrServerImpl.JobProcessing.Repair
+{
+    internal static class ListExtensions
+    {
+        /// <summary>
+        /// Treats null the same as an empty list.
+        /// </summary>
+        internal static bool IsNonEmpty<T>(this List<T> list)
+        {
+            Trace.LogEnter();
+            bool result = list != null && list.Count > 0;
+            Trace.LogDebugWithReturnValuePrefix(result);
+            return result;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SEESpKitSrServerImpl.SRQueue.FileQueue
+{
+    public interface ISpeechKitFileRepositoryControlling
+    {
+        /// <summary>
+        /// Called before DeinitializeFolderWatching.
+        /// </summary>
+        void Initialize();
+
+        void DeinitializeFolderWatching();
+    }
+}
