@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Zentevik.GALNENIA.SpeechExec.Trace;
+using Zentevik.GALNENIA.SpeechExec;
 
 namespace SEESpKitSrServerImpl.JobProcessing.Repair
 {
@@ -10,9 +10,9 @@ namespace SEESpKitSrServerImpl.JobProcessing.Repair
         /// </summary>
         internal static bool IsNonEmpty<T>(this List<T> list)
         {
-            Trace.LogEnter();
+            Trace.LogEnterC();
             bool result = list != null && list.Count > 0;
-            Trace.LogDebugWithReturnValuePrefix(result);
+            Trace.LogDebugCWithReturnValuePrefix(result);
             return result;
         }
     }

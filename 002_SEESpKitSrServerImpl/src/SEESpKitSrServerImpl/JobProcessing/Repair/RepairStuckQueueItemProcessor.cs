@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Zentevik.GALNENIA.SpeechExec.Common.Constants;
 using Zentevik.GALNENIA.SpeechExec.Common.Data;
 using Zentevik.GALNENIA.SpeechExec.Common.Utility;
-using Zentevik.GALNENIA.SpeechExec.Trace;
+using Zentevik.GALNENIA.SpeechExec;
 using SEESpKitSrServerImpl.SRQueue;
 using SEESpKitSrServerImpl.SRQueue.FileQueue;
 using static Zentevik.GALNENIA.SpeechExec.Core.Extensions.Preconditions.Precondition;
@@ -49,7 +49,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.Repair
 
         internal void RepairRunningDictationItemsIfNeeded(RunningTaskList<SRQueueItem> taskList)
         {
-            Trace.LogEnter();
+            Trace.LogEnterC();
             try
             {
                 var list = taskList?.GetList(); // (do snapshot, before working with it, because list gets cleared gradually)
@@ -67,7 +67,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.Repair
 
         internal void CleanUpRunningExecutorsIfNeeded(List<SpKitExecutorProcessWrapper> speechKitExecutorProcesses)
         {
-            Trace.LogEnter();
+            Trace.LogEnterC();
             try
             {
                 // Only wrappers with a folder path are kept, because deletion has nothing to work
@@ -116,7 +116,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.Repair
         // (We don't want to block the app shut-down for too long...)
         internal void waitForCleanUpTasksSafe(List<Task> cleanupTasks, TimeSpan waitUntil)
         {
-            Trace.LogEnter();
+            Trace.LogEnterC();
             try
             {
                 if (cleanupTasks.IsNonEmpty())

@@ -15,7 +15,7 @@ using Zentevik.GALNENIA.SpeechExec.Common.Utility;
 using Zentevik.GALNENIA.SpeechExec.Recognition.Interface;
 using Zentevik.GALNENIA.SpeechExec.Recognition.Offline;
 using Zentevik.GALNENIA.SpeechExec.Recognition.WordProcessing;
-using Zentevik.GALNENIA.SpeechExec.Trace;
+using Zentevik.GALNENIA.SpeechExec;
 using SEESpKitSrServerImpl.Exceptions;
 using SEESpKitSrServerImpl.Helpers;
 using SEESpKitSrServerImpl.SRQueue;
@@ -94,7 +94,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.SR
 
         internal void ProcessQueueItem(SRQueueItem nextQueueItem)
         {
-            Trace.LogEnter();
+            Trace.LogEnterC();
             RequireNotNull(nextQueueItem, nameof(nextQueueItem));
 
             // The item is tracked as running before any check, so every path that ends processing
@@ -443,7 +443,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.SR
         /// </summary>
         private void PrepareDocumentTemplate(SRQueueItem queueItem, string jobTempFolderPath)
         {
-            Trace.LogEnter($"{nameof(jobTempFolderPath)}: {jobTempFolderPath}");
+            Trace.LogEnterC($"{nameof(jobTempFolderPath)}: {jobTempFolderPath}");
             // Skipped when templates are turned off or the item has no template path.
             if (!UserSettingsController.I.GetBoolItem(SettingIDs.Rules_EnableTemplates).BoolValue ||
                  string.IsNullOrEmpty(queueItem.TemplateFilePath))
@@ -478,7 +478,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.SR
 
         private SpeechKitSRJob CreateJobDetailsJsonFile(string jobTempFolderPath, string audioFileFullPath, SRQueueItem srQueueItem, SpeechKitLanguageAndTopicCombinedItem languageAndTopicItem)
         {
-            Trace.LogEnter($"{nameof(jobTempFolderPath)}: {jobTempFolderPath}, {nameof(audioFileFullPath)}: {audioFileFullPath}");
+            Trace.LogEnterC($"{nameof(jobTempFolderPath)}: {jobTempFolderPath}, {nameof(audioFileFullPath)}: {audioFileFullPath}");
             // The ID is expected to be "language_topic", for example "en_general". Any other
             // number of parts leaves both values empty instead of throwing.
             var langAndTopicParts = languageAndTopicItem.ID.Split(new[] { '_' });
@@ -518,7 +518,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.SR
 
         private void CopyFileToJobTempFolder(string fileFullPath, string jobTempFolderPath)
         {
-            Trace.LogEnter($"{nameof(fileFullPath)}: {fileFullPath}, {nameof(jobTempFolderPath)}: {jobTempFolderPath}");
+            Trace.LogEnterC($"{nameof(fileFullPath)}: {fileFullPath}, {nameof(jobTempFolderPath)}: {jobTempFolderPath}");
             var destinationFilePath = Path.Combine(jobTempFolderPath, Path.GetFileName(fileFullPath));
 
             DirectoryHelper.copyFile(fileFullPath, destinationFilePath);

@@ -22,7 +22,7 @@ namespace Zentevik.GALNENIA.SpeechExec
   /// Logging, tracing and exception handling class.
   /// </summary>
   [ExcludeFromCodeCoverage]
-  internal class Trace
+  internal static class Trace
   {
     /// <summary>
     /// Stays null if GetLogger fails; every method checks for null before use.
@@ -90,7 +90,7 @@ namespace Zentevik.GALNENIA.SpeechExec
       }
     }
 
-    internal static void LogC(string message, [CallerMemberName] string functionName = "")
+    internal static void LogC(this string message, [CallerMemberName] string functionName = "")
     {
       if (null != ModuleLogger && ModuleLogger.IsInfoEnabled)
       {
@@ -195,13 +195,13 @@ namespace Zentevik.GALNENIA.SpeechExec
       }
     }
 
-    internal static void LogErrorC(Exception exception, [CallerMemberName] string functionName = "")
+    internal static void LogErrorC(this Exception exception, [CallerMemberName] string functionName = "")
     {
       // A null exception is still logged, using a placeholder message.
       LogErrorC(exception?.Message ?? "<no error message provided>", exception, functionName);
     }
 
-    internal static void LogErrorC(string message, Exception exception = null, [CallerMemberName] string functionName = "")
+    internal static void LogErrorC(this string message, Exception exception = null, [CallerMemberName] string functionName = "")
     {
       if (null != ModuleLogger && ModuleLogger.IsErrorEnabled)
       {
@@ -218,7 +218,7 @@ namespace Zentevik.GALNENIA.SpeechExec
       }
     }
 
-    internal static void LogError(string message, Exception exception = null)
+    internal static void LogError(this string message, Exception exception = null)
     {
       if (null != ModuleLogger && ModuleLogger.IsErrorEnabled)
       {
@@ -244,7 +244,7 @@ namespace Zentevik.GALNENIA.SpeechExec
       return false;
     }
 
-    internal static void LogError(Exception ex)
+    internal static void LogError(this Exception ex)
     {
       if (null != ModuleLogger && ModuleLogger.IsErrorEnabled)
       {
