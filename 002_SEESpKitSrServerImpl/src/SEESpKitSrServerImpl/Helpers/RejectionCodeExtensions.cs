@@ -15,7 +15,7 @@ namespace SEESpKitSrServerImpl.Helpers
     /// </summary>
     /// <param name="inputValue">The input rejection code that might need to be normalized to meet enum definition of defined values</param>
     /// <returns>The rejection code that should be reported</returns>
-    public static RejectionCode MapToCorrectRejectionCode(RejectionCode inputValue)
+    public static RejectionCode MapToCorrectRejectionCode(this RejectionCode inputValue)
     {
       Trace.LogEnterC($"{inputValue}");
 
@@ -63,7 +63,7 @@ namespace SEESpKitSrServerImpl.Helpers
     /// This function maps the given speech kit process exit code to the relevant SpeechExec rejection code.
     /// </summary>
     /// <param name="processExitCode">The process exit code returned by the SpeechKit recognition.</param>
-    public static RejectionCode MapToCorrectRejectionCode(int processExitCode)
+    public static RejectionCode MapToCorrectRejectionCode(this int processExitCode)
     {
       // The exit code is cast directly, so exit codes and RejectionCode values must share one
       // numbering; unknown numbers end up as UnknownError.
@@ -74,7 +74,7 @@ namespace SEESpKitSrServerImpl.Helpers
     /// True only for server availability, timeout, interruption, throttling and internal server
     /// errors; every other code, including Ok, is treated as permanent.
     /// </summary>
-    public static bool IsSpeechKitErrorTransient(RejectionCode exitCode)
+    public static bool IsSpeechKitErrorTransient(this RejectionCode exitCode)
     {
       Trace.LogEnterC($"exitCode: {exitCode}");
       bool returnValue = false;

@@ -26,6 +26,8 @@ using SEESRServerCommon.Server.Settings;
 using SpeechExec.Recognition.SpeechKit.Helpers;
 using static Zentevik.GALNENIA.SpeechExec.Core.Extensions.Preconditions.Precondition;
 using RejectionCode = SpeechExec.Recognition.Common.Enums.RejectionCode;
+using Trace = Zentevik.GALNENIA.SpeechExec.Trace;
+using OfflineRecognition = Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition;
 
 namespace SEESpKitSrServerImpl.JobProcessing.SR
 {

@@ -1,0 +1,8 @@
+namespace SEESRServerCommon.Server.Helpers
+{
+  public enum PreconditionStatus
+  {
+    OK,
+    Error,
+  }
+}
