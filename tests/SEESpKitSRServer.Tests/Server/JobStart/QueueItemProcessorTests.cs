@@ -27,38 +27,16 @@ namespace SEESpKitSRServer.Tests.Server.JobStart
   [Collection("Server settings")]
   public class QueueItemProcessorTests : IDisposable
   {
-    private readonly string m_root = Path.Combine(Path.GetTempPath(), "JobStart_" + Guid.NewGuid().ToString("N"));
     private readonly List<SpKitExecutorProcessWrapper> m_processes = new List<SpKitExecutorProcessWrapper>();
     private readonly RunningTaskList<SRQueueItem> m_tasks = new RunningTaskList<SRQueueItem>(2);
     private readonly string m_storedPassword = StoredSecret("wrong");
-    private SpeechKitFileRepository m_repository;
-    private string Watched => Path.Combine(m_root, "in");
-    private string JobsRoot => Path.Combine(m_root, "jobs");
+    private readonly DictationFolder m_folder;
+    private string Watched => m_folder.Watched;
+    private string JobsRoot => m_folder.JobsRoot;
 
     public QueueItemProcessorTests()
     {
-      Directory.CreateDirectory(Watched);
-      Directory.CreateDirectory(JobsRoot);
-      string template = Path.Combine(m_root, "template.rtf");
-      File.WriteAllText(template, @"{\rtf1\ansi Dictated by [Author]\par [RECOGNITION_STARTS_HERE]\par}");
-      new XElement("SpeechExecSettings",
-        Item("SR_SpeechKit_LanguageAndTopicsList", "<LanguageAndTopics>" +
-          "<LanguageAndTopic language='en' topic='general' shortKeyword='EN' isDefaultForSRServer='true'/>" +
-          "<LanguageAndTopic language='de' topic='medical' shortKeyword='DE'/></LanguageAndTopics>"),
-        Item("Rules_EnableTemplates", "true"),
-        Item("Rules_DefaultTemplatePath", template),
-        new XElement("Author", new XAttribute("name", "alice"), new XAttribute("encryptionPassword", m_storedPassword)))
-        .Save(Path.Combine(m_root, "settings.xml"));
-      UserSettingsController.I.Load(Path.Combine(m_root, "settings.xml"));
-
-      var settings = SpeechKitSettings.I;
-      settings.WatchedFolderPath = Watched;
-      settings.WatchedSubfolderLevels = FileSystemWatcherSubfolderHierarchyLevelsEnum.SubfolderHierarchyLevels0;
-      settings.MaxNumberOfRetries = 1;
-      settings.QueueProcessingRetryDelayInSeconds = 0;
-      settings.TempFolderPath = JobsRoot;
-      settings.ServiceUrl = "https://localhost:8443/";
-      settings.OrganizationToken = "token";
+      m_folder = new DictationFolder(new XElement("Author", new XAttribute("name", "alice"), new XAttribute("encryptionPassword", m_storedPassword)));
     }
 
     [Fact]
@@ -127,51 +105,16 @@ namespace SEESpKitSRServer.Tests.Server.JobStart
     }
 
     /// <summary>
-    /// Writes rec.wav and rec.xml into the watched folder, waits until the repository queues the
-    /// dictation and hands it to the processor.
+    /// Drops rec.wav and rec.xml into the watched folder, takes the queued dictation and hands it to
+    /// the processor.
     /// </summary>
     private SRQueueItem QueueAndProcess(string properties, byte[] audio = null)
     {
-      File.WriteAllBytes(Path.Combine(Watched, "rec.wav"), audio ?? Wav());
-      if (!properties.Contains("<DictationLength>"))
-        properties += "<DictationLength>5000</DictationLength>";
-      File.WriteAllText(Path.Combine(Watched, "rec.xml"),
-        $"<DictationProperties><Author>alice</Author><State>ONLINE</State>{properties}</DictationProperties>");
-
-      var control = new DictationPropertyControl();
-      control.InitializeWithMasterDataPropertiesInjected(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DictationPropertyDefinitions.FileName));
-      m_repository = new SpeechKitFileRepository(control, SpeechKitSettings.I);
-      m_repository.Initialize();
-      SRQueueItem item = null;
-      for (int i = 0; i < 100 && item == null; i++)
-      {
-        Thread.Sleep(200);
-        item = m_repository.GetNextProcessableSRQueueItem();
-      }
-      Assert.NotNull(item);
-
-      QueueItemProcessor processor = QueueItemProcessorFactory.Build(m_tasks, m_processes, m_repository);
-      // The server's build lays the executor out in SpeechKit/ beside the entry assembly.
-      string exe = processor.GetExecutorExecutableFullFileSpec();
-      if (!File.Exists(exe))
-      {
-        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(exe)));
-        File.Copy(typeof(SEESpKitSRJobExecutor.Program).Assembly.Location, exe, true);
-      }
-      processor.ProcessQueueItem(item);
+      m_folder.Drop(properties, audio);
+      SRQueueItem item = m_folder.WatchAndTake();
+      DictationFolder.ProvideExecutor();
+      QueueItemProcessorFactory.Build(m_tasks, m_processes, m_folder.Repository).ProcessQueueItem(item);
       return item;
-    }
-
-    private static XElement Item(string id, string value) => new XElement("Item", new XAttribute("id", id), new XAttribute("value", value));
-
-    private static byte[] Wav()
-    {
-      var stream = new MemoryStream();
-      var w = new BinaryWriter(stream);
-      w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + 16000); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-      w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
-      w.Write(Encoding.ASCII.GetBytes("data")); w.Write(16000); w.Write(new byte[16000]);
-      return stream.ToArray();
     }
 
     /// <summary>
@@ -192,7 +135,7 @@ namespace SEESpKitSRServer.Tests.Server.JobStart
     /// </summary>
     private static byte[] EncryptedAudio(string password)
     {
-      byte[] salt = new byte[16], iv = new byte[16], wav = Wav();
+      byte[] salt = new byte[16], iv = new byte[16], wav = DictationFolder.Wav();
       byte[] keys = new Rfc2898DeriveBytes(password, salt, 10000).GetBytes(64);
       using (var aes = Aes.Create())
         return Encoding.ASCII.GetBytes("SEENCAU1").Concat(salt).Concat(iv).Concat(keys.Skip(32))
@@ -201,12 +144,11 @@ namespace SEESpKitSRServer.Tests.Server.JobStart
 
     public void Dispose()
     {
-      m_repository?.DeinitializeFolderWatching();
       foreach (var job in m_processes)
       {
         try { job.GetWrappedProcess().Kill(); } catch { }
       }
-      try { Directory.Delete(m_root, true); } catch { }
+      m_folder.Dispose();
     }
   }
 }
