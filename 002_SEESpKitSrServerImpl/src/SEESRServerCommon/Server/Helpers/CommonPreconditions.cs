@@ -68,8 +68,7 @@ namespace SEESRServerCommon.Server.Helpers
       string stepName = "Reading licence server settings";
       try
       {
-        string serverName = UserSettingsController.I.GetStringItem(SettingIDs.SRServer_LicenseServerName).Value.Trim();
-        int port = UserSettingsController.I.GetIntItem(SettingIDs.SRServer_LicenseServerPort).IntValue;
+        var (serverName, port) = ReadLicenseServerSettings();
         stepName += $": {serverName}:{port}";
         bool valid = Uri.CheckHostName(serverName) != UriHostNameType.Unknown && port >= 1 && port <= 65535;
         return new SRServerPrecondition(stepName, valid ? PreconditionStatus.OK : PreconditionStatus.Error);
@@ -89,8 +88,7 @@ namespace SEESRServerCommon.Server.Helpers
       string stepName = "Requesting SR service licence";
       try
       {
-        string serverName = UserSettingsController.I.GetStringItem(SettingIDs.SRServer_LicenseServerName).Value.Trim();
-        int port = UserSettingsController.I.GetIntItem(SettingIDs.SRServer_LicenseServerPort).IntValue;
+        var (serverName, port) = ReadLicenseServerSettings();
         stepName += $" from {serverName}:{port}";
         if (m_licenseManager == null)
           return new SRServerPrecondition(stepName + ": no licence manager", PreconditionStatus.Error);
@@ -104,6 +102,12 @@ namespace SEESRServerCommon.Server.Helpers
       {
         return new SRServerPrecondition(stepName, PreconditionStatus.Error, e);
       }
+    }
+
+    private static (string serverName, int port) ReadLicenseServerSettings()
+    {
+      return (UserSettingsController.I.GetStringItem(SettingIDs.SRServer_LicenseServerName).Value.Trim(),
+        UserSettingsController.I.GetIntItem(SettingIDs.SRServer_LicenseServerPort).IntValue);
     }
 
     /// <summary>
