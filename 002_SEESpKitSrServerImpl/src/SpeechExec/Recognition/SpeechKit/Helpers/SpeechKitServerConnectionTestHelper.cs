@@ -1,6 +1,8 @@
 using System;
 using System.Net;
 using Zentevik.GALNENIA.SpeechExec;
+using Zentevik.GALNENIA.SpeechExec.Common.Enums;
+using Zentevik.GALNENIA.SpeechExec.Common.Utility;
 using SpeechExec.Recognition.SpeechKit.Models;
 
 namespace SpeechExec.Recognition.SpeechKit.Helpers
@@ -25,10 +27,10 @@ namespace SpeechExec.Recognition.SpeechKit.Helpers
 
     private static SpeechKitServerConnectionTestResult SendRequest(string serverUrl)
     {
-      if (!Uri.TryCreate(serverUrl, UriKind.Absolute, out Uri uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
+      if (DirectoryHelper.ValidateServiceUrl(serverUrl) != ServiceUrlValidationResult.OK)
         return new SpeechKitServerConnectionTestResult(SpeechKitServerConnectionTestResultCode.InvalidUrl, serverUrl);
 
-      var request = (HttpWebRequest)WebRequest.Create(uri);
+      var request = (HttpWebRequest)WebRequest.Create(new Uri(serverUrl));
       request.Method = "GET";
       request.Timeout = TimeoutInMilliseconds;
       try
