@@ -53,7 +53,9 @@ namespace SEESpKitSRJobExecutor.Conversion
             }
 
             string ext = m_sourceAudioFile.Extension.ToLower();
-            ConvertedAudioFileName = Path.ChangeExtension(m_sourceAudioFile.FullName, ".convertedwav");
+            // A source that already has the target extension gets a second suffix, so the converter
+            // never writes over its own input.
+            ConvertedAudioFileName = Path.ChangeExtension(m_sourceAudioFile.FullName, ext == ".convertedwav" ? ".converted.convertedwav" : ".convertedwav");
 
             return PerformConvert(ext, ConvertedAudioFileName);
         }

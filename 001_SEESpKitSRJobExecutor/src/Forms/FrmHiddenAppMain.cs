@@ -181,6 +181,8 @@ namespace SEESpKitSRJobExecutor.Forms
 
             // Open session
             OpenSpeechKitSession();
+            // A failed open has already closed the form and freed the session.
+            if (_hasFailed) return;
 
             // Load template Rtf document. Set recognition text position in place of the specific VUI command.
             bool TemplateIsLoaded = LoadTemplate();
@@ -347,11 +349,10 @@ namespace SEESpKitSRJobExecutor.Forms
             if (ind != -1)
             {
                 // delete this TEMPLATE_COMMAND (hide VUI from user)
-                Regex regex1 = new Regex(Regex.Escape(TEXTUAL_START_POSITION));
-                // Assigning Text drops the RTF formatting of the template, and only the first
-                // marker is removed; ind was taken before removal, so it is where the marker
-                // began.
-                richTextBox1.Text = regex1.Replace(richTextBox1.Text, string.Empty, 1);
+                // Only the first marker is removed, through the selection so the RTF formatting of
+                // the template stays; ind is where the marker began.
+                richTextBox1.Select(ind, TEXTUAL_START_POSITION.Length);
+                richTextBox1.SelectedText = string.Empty;
 
                 richTextBox1.SelectionLength = 0;
                 richTextBox1.SelectionStart = ind;
@@ -375,7 +376,7 @@ namespace SEESpKitSRJobExecutor.Forms
             catch (Exception e)
             {
                 Trace.LogError("Starting recognition miserably failed!", e);
-                CloseApplication(ExecutionResult.FAILED);   // exiting and closing this application
+                performJobFail(RejectionCode.UnknownError);   // exiting and closing this application
             }
         }
 
@@ -386,11 +387,10 @@ namespace SEESpKitSRJobExecutor.Forms
         {
             Trace.LogC("StartFinishRecordingTimeoutTimer");
 
-            // Both timers are armed with a due time of -1, so neither fires from here; only the
-            // period is set, 30 seconds and AudioLengthInSeconds + 120 seconds (a 60 second
-            // dictation gives 180 seconds).
-            m_isRecordingStartedTimer.Change(TimeSpan.FromMilliseconds(-1), TimeSpan.FromSeconds(30));
-            m_isRecordingFinishedTimer.Change(TimeSpan.FromMilliseconds(-1), TimeSpan.FromSeconds(AudioLengthInSeconds + 120));
+            // Each timer fires once: after 30 seconds and after AudioLengthInSeconds + 120 seconds
+            // (a 60 second dictation gives 180 seconds).
+            m_isRecordingStartedTimer.Change(TimeSpan.FromSeconds(30), TimeSpan.FromMilliseconds(-1));
+            m_isRecordingFinishedTimer.Change(TimeSpan.FromSeconds(AudioLengthInSeconds + 120), TimeSpan.FromMilliseconds(-1));
         }
 
         /// <summary>
@@ -588,6 +588,9 @@ namespace SEESpKitSRJobExecutor.Forms
         private void VuiController_ProcessingStarted()
         {
             _isProcessing = true;
+            // A block that starts during the delayed close holds the close until it finishes.
+            stopCloseTimer();
+            _hasCompleted = false;
             Trace.LogDebug("VuiController_ProcessingStarted");
         }
 

@@ -43,15 +43,18 @@ namespace SEESpKitSRServer.Tests.Executor
       }
     }
 
-    [Fact]
-    public void StereoWav_ConvertsTo16kMono16Bit()
+    [Theory]
+    [InlineData("dictation.wav")]
+    [InlineData("dictation.convertedwav")] // already the target's extension
+    public void StereoWav_ConvertsTo16kMono16BitInAnotherFile(string name)
     {
-      string source = Path.Combine(m_dir, "dictation.wav");
+      string source = Path.Combine(m_dir, name);
       HiddenFormTests.MakeWav(source, 44100, 2, 1.0);
 
       var converter = new SpcAPIConverter().Init(new[] { source });
 
       Assert.Equal(MainReturnValue.Success, converter.Convert());
+      Assert.NotEqual(source, converter.ConvertedAudioFileName);
       AssertRecognizerFormat(converter.ConvertedAudioFileName, 1.0);
     }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using NAudio.Wave;
+using Nuance.SpeechAnywhere.Internal;
 using SEESpKitSRJobExecutor.Forms;
 using SEESRServerCommon.Server.Data;
 using SpeechExec.Recognition.Common.Enums;
@@ -88,6 +89,33 @@ namespace SEESpKitSRServer.Tests.Executor
         Assert.Equal("Dear Doctor,\nRecognized 1.5 seconds of audio\nRegards", text);
       else
         Assert.Equal("Recognized 1.5 seconds of audio", text);
+    }
+
+    [Fact]
+    public void ProcessingBlockStartedDuringTheCloseDelay_IsWaitedFor()
+    {
+      string audio = Path.Combine(m_dir, "dictation.convertedwav");
+      MakeWav(audio, 16000, 1, 1.5);
+      // The session the form takes: after recording stopped, the SDK sends one more block that
+      // ends 3 s later, past the 2 s close delay.
+      SessionInternal session = SessionInternal.Instance;
+      session.RecordingStopped += () =>
+      {
+        var vui = session.OpenVuiController;
+        var field = vui.DocumentField;
+        field.BeginInvoke(new Action(vui.RaiseProcessingStarted));
+        new Thread(() =>
+        {
+          Thread.Sleep(3000);
+          try { field.Invoke(new Action(() => { vui.WriteAtCaret(", then a late block"); vui.RaiseProcessingFinished(); })); }
+          catch (Exception) { } // the form closed before the block ended
+        }).Start();
+      };
+
+      FrmHiddenAppMain form = RunJob(audio);
+
+      Assert.Equal(DialogResult.OK, form.DialogResult);
+      Assert.Equal("Recognized 1.5 seconds of audio, then a late block", RtfText(Path.Combine(m_dir, "RecognitionResult.rtf")).Trim());
     }
 
     [Fact]
