@@ -44,7 +44,8 @@ namespace SEESpKitSRJobExecutor
     /// SPK executor works emphatically with input params from a JSON file.
     /// It has one mandatory command line param and one optional param:
     ///   First param: path of JSON file containing executor params
-    ///   Second param (optional): encryption password, if input is encrypted, password is also encrypted
+    ///   Second param (optional): "-" when the input is encrypted; the encryption password, itself
+    ///   encrypted, is then read as one line from standard input
     /// </summary>
     [STAThread]
     static void Main(string[] args)
@@ -116,9 +117,9 @@ namespace SEESpKitSRJobExecutor
       string decryptedAudio = null;
       // Only the presence of a second argument triggers decryption. IsEncrypted from the job is
       // merely logged.
-      if (args.Length >= 2) // encryption password given in the command line args
+      if (args.Length >= 2) // encryption password given on standard input
       {
-        decryptedAudio = DecryptInputAudioFile(inputAudio, args[1]);
+        decryptedAudio = DecryptInputAudioFile(inputAudio, Console.In.ReadLine());
       }
       // On success the original and decrypted inputs are deleted, and the converted file is
       // returned.

@@ -105,6 +105,9 @@ namespace SEESpKitSRServer.Tests.Server
         Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(exe)));
         File.Copy(typeof(SEESpKitSRJobExecutor.Program).Assembly.Location, exe, true);
       }
+      // The test host has no entry assembly, so the path is relative; Mono then starts it only
+      // when it is marked executable.
+      System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chmod", $"+x \"{exe}\"") { UseShellExecute = false }).WaitForExit();
     }
 
     public static XElement Item(string id, string value) => new XElement("Item", new XAttribute("id", id), new XAttribute("value", value));

@@ -91,6 +91,19 @@ namespace SEESpKitSRServer.Tests.Server.JobFinish
     }
 
     [Fact]
+    public void ResultDocumentThatCannotBeAttached_FailsTheDictation()
+    {
+      SRQueueItem item = m_folder.WatchAndTake();
+      // rec.rtf beside the audio links into a folder that is gone, so the document cannot be copied there.
+      Process.Start(new ProcessStartInfo("ln", $"-s /nonexistent/gone.rtf \"{Path.Combine(m_folder.Watched, "rec.rtf")}\"") { UseShellExecute = false }).WaitForExit();
+
+      Run(item, "exit 0", null, Document);
+
+      WaitUntil(() => m_tasks.GetList().Count == 0);
+      Assert.Equal((enDictationState.WaitingForSR, RejectionCode.ProcessingErrorCanNotFinalize, 1), Outcome());
+    }
+
+    [Fact]
     public void JobPastItsTimeout_IsKilledAndHandledAsFinished()
     {
       // Timeout: 1 s of audio at 100 % plus 0 s extra.

@@ -67,8 +67,9 @@ namespace SEESpKitSRServer.Tests.Server.JobStart
 
       var process = job.GetWrappedProcess();
       Assert.NotNull(job.ProcessStartTimeUtc);
-      // The author's stored password goes along whenever there is one.
-      Assert.Equal($"\"{jsonPath}\" \"{m_storedPassword}\"", process.StartInfo.Arguments);
+      // Whenever the author has a stored password, it goes along on standard input, not on the command line.
+      Assert.Equal($"\"{jsonPath}\" -", process.StartInfo.Arguments);
+      Assert.True(process.StartInfo.RedirectStandardInput);
       Assert.True(process.Id > 0);
 
       XElement xml = XElement.Load(Path.Combine(Watched, "rec.xml"));

@@ -128,8 +128,15 @@ namespace SEESpKitSrServerImpl.JobProcessing.SR
             {
                 Trace.LogError(ex);
 
-                // On an exception during the check the item is neither marked failed nor removed
-                // from the task list.
+                // An exception during the check fails the item like any other start failure.
+                try
+                {
+                    m_SpeechKitFileRepository.TrySetQueueItemAsFailed(nextQueueItem, RejectionCode.IntermittentError);
+                }
+                finally
+                {
+                    m_taskList.Remove(nextQueueItem);
+                }
                 return; // we should not get to this point...
             }
 
@@ -196,14 +203,15 @@ namespace SEESpKitSrServerImpl.JobProcessing.SR
 
                 var arguments = QuoteCommandLineArgument(srJobInfo.JsonFilePath);
 
-                if (!string.IsNullOrWhiteSpace(nextQueueItem.EncryptionPassword))
+                var hasPassword = !string.IsNullOrWhiteSpace(nextQueueItem.EncryptionPassword);
+                if (hasPassword)
                 {
-                    // The password is passed as a second, separately quoted argument only when it
-                    // is not blank; it is trimmed first.
-                    arguments += " " + QuoteCommandLineArgument(nextQueueItem.EncryptionPassword.Trim());
+                    // Only when the password is not blank, a second argument tells the executor to
+                    // read it, trimmed, from its standard input, so it never shows on the command line.
+                    arguments += " -";
                 }
 
-                var procStartInfo = new ProcessStartInfo(executorExecutableFullFileSpec, arguments);
+                var procStartInfo = new ProcessStartInfo(executorExecutableFullFileSpec, arguments) { UseShellExecute = !hasPassword, RedirectStandardInput = hasPassword };
                 var proc = new Process { StartInfo = procStartInfo, EnableRaisingEvents = true };
 
                 var procWrap = new SpKitExecutorProcessWrapper(
@@ -217,6 +225,12 @@ namespace SEESpKitSrServerImpl.JobProcessing.SR
                 m_speechKitExecutorProcesses.Add(procWrap);
 
                 procWrap.Start();
+
+                if (hasPassword)
+                {
+                    proc.StandardInput.WriteLine(nextQueueItem.EncryptionPassword.Trim());
+                    proc.StandardInput.Close();
+                }
 
                 var srJobStartingDate = m_timeProvider.GetCurrentTimeUtc();
 

@@ -436,6 +436,8 @@ namespace SEESpKitSrServerImpl.JobProcessing.Text
             catch (Exception ex)
             {
                 ex.LogErrorC();
+                // The caller then fails the item instead of reporting success.
+                throw;
             }
         }
     }

@@ -117,7 +117,7 @@ namespace SEESpKitSrServerImpl.SRQueue.FileQueue
                                                                                                                                     GetSpeechKitServerUserStringForQueuedByValue(),
                                                                                                                                     true);
             var dictProp = TryUpdateDictationPropertiesOnFile(srQueueItem, RejectionCode.eRejBeginRecognition);
-            UpdateDictationIDByDictationPropertyIfNeeded(dictProp.DictationId, srQueueItem);
+            UpdateDictationIDByDictationPropertyIfNeeded(dictProp?.DictationId, srQueueItem);
             TryUpdateSRQueueItemInQueue(srQueueItem);
         }
 
@@ -145,7 +145,7 @@ namespace SEESpKitSrServerImpl.SRQueue.FileQueue
             srQueueItem.LastProcessAttemptDateTimeUTC = DateTime.UtcNow;
 
             var dictProp = TryUpdateDictationPropertiesOnFileWithMappedRejectionCode(srQueueItem, errorCode);
-            UpdateDictationIDByDictationPropertyIfNeeded(dictProp.DictationId, srQueueItem);
+            UpdateDictationIDByDictationPropertyIfNeeded(dictProp?.DictationId, srQueueItem);
             TryUpdateSRQueueItemInQueue(srQueueItem);
         }
 

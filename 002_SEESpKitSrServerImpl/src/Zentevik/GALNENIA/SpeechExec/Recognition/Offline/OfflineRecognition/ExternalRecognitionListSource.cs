@@ -103,8 +103,8 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
 
             try
             {
-                // Path and depth are stored before StartWatch is called, so they stay stored even
-                // if StartWatch throws. A later call with the same values will then be skipped.
+                // Path and depth are stored before StartWatch is called; if StartWatch throws, the
+                // path and ID are cleared, so a later call with the same values starts it again.
                 _sourcePath = sourcePath;
                 _watchedSubfolderHierarchyLevels = watchedSubfolderHierarchyLevels;
 
@@ -121,6 +121,8 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
             catch (Exception e)
             {
                 Trace.LogError(e);
+                _sourcePath = "";
+                SourceID = null;
             }
         }
 

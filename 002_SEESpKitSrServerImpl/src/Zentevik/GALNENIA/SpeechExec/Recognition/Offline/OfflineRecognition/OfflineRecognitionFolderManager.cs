@@ -105,8 +105,8 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
 
             // When a disconnect is being recovered, m_polledFolderBeforeWatching is still set, so
             // its existing ID is reused. ExternalRecognitionListSource stores that ID for
-            // StopWatch.
-            if(null == m_polledFolderBeforeWatching)
+            // StopWatch. Another path gets a folder item of its own.
+            if(null == m_polledFolderBeforeWatching || m_polledFolderBeforeWatching.Path != directoryPath)
             {
                 directoryId = Guid.NewGuid().ToString();
                 FolderItem folder = new FolderItem(directoryId, IDs.FolderType.GENERIC_FOLDER, directoryPath, "");
@@ -135,8 +135,8 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
         {
             Trace.LogEnter(nameof(OfflineRecognitionFolderManager), nameof(StartConnectionStateHandler));
 
-            // The previous handler is not kept. StopConnectionStateHandler only detaches the one
-            // referenced here.
+            // The previous handler is stopped and detached before it is replaced.
+            StopConnectionStateHandler();
             m_connectionStateHandler = new ConnectionStateHandler(directoryPath, timerIntervalInMiliseconds);
             m_connectionStateHandler.ConnectionStateEvent += new ConnectionStateEventHandler(ConnectionStateHandler_ConnectionStateEvent);
             m_connectionStateHandler.Start(false);

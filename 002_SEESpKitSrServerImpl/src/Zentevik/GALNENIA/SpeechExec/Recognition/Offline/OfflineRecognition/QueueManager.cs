@@ -94,7 +94,7 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
                 {
                     failureInfo = new RecognitionItemInformationBase(filePath, global::SpeechExec.Recognition.Common.Enums.RejectionCode.DictationIsEncrypted, string.Empty);
                 }
-                else if (!AppType.I.IsAuthor && (dictProp.State != enDictationState.DictationInProgress))
+                else if (!AppType.I.IsAuthor && (dictProp.State == enDictationState.DictationInProgress))
                 {
                     failureInfo = new RecognitionItemInformationBase(filePath, global::SpeechExec.Recognition.Common.Enums.RejectionCode.DictationIsInProgressState, string.Empty);
                 }
