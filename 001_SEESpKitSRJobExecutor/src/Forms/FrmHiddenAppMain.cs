@@ -4,7 +4,6 @@ using Zentevik.GALNENIA.SpeechExec.Worklist.Workflow.SpeechKit;
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using NuanceSpeechAnywhereDotNetSdkCore;

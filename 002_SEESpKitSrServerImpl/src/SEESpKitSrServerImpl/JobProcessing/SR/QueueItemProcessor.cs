@@ -129,14 +129,8 @@ namespace SEESpKitSrServerImpl.JobProcessing.SR
                 Trace.LogError(ex);
 
                 // An exception during the check fails the item like any other start failure.
-                try
-                {
-                    m_SpeechKitFileRepository.TrySetQueueItemAsFailed(nextQueueItem, RejectionCode.IntermittentError);
-                }
-                finally
-                {
-                    m_taskList.Remove(nextQueueItem);
-                }
+                TrySetQueueItemAsFailed(nextQueueItem, RejectionCode.IntermittentError);
+                m_taskList.Remove(nextQueueItem);
                 return; // we should not get to this point...
             }
 
