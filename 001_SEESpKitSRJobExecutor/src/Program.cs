@@ -104,14 +104,13 @@ namespace SEESpKitSRJobExecutor
       // the job file.
       m_workingDirectory = Path.GetDirectoryName(inputJsonFile);
       //Quick check if the input JSON file really exists
-      CheckInputFileExistence(inputJsonFile); //Exits here with code eCode.startupFailed_JobSpecFileInaccessible if job.json does not exist
+      CheckInputFileExistence(inputJsonFile); //Exits here with code RejectionCode.StartupFailed_JobSpecFileInaccessible if job.json does not exist
       // Probes the job folder because the results file must be writable there.
       CheckInputFolderAccessibility(inputJsonFile);
 
-      SEESRServerCommon.Server.Data.SpeechKitSRJobParams executorParams;
       // The job file is deleted in the background once read, so a rerun needs a fresh one.
-      executorParams = ReadInputJsonFileContent(inputJsonFile); //Exits here with code eCode.startupFailed_InputPropertyMissing if job.json is not json serializable to expected structure
-      ValidateExecutorParameters(executorParams); //Exits here with code eStartupFailedCode.startupFailed_InputPropertyMissing if one or more values are incorrect
+      SEESRServerCommon.Server.Data.SpeechKitSRJobParams executorParams = ReadInputJsonFileContent(inputJsonFile); //Exits here with code RejectionCode.StartupFailed_InputPropertyMissing if job.json is not json serializable to expected structure
+      ValidateExecutorParameters(executorParams); //Exits here with code RejectionCode.StartupFailed_InputPropertyMissing if one or more values are incorrect
 
       string inputAudio = executorParams.SourceDictationFullFileSpec;
       string decryptedAudio = null;
@@ -167,11 +166,11 @@ namespace SEESpKitSRJobExecutor
       string tempFileName = Path.Combine(Path.GetDirectoryName(inputFile), "test.tmp");
       // The text is compared after the round trip, so a write that reports success but stores
       // other content is also rejected.
-      string s = "ram nemet nem lel elmentem en mar";
+      string probeText = "ram nemet nem lel elmentem en mar";
       try
       {
-        File.WriteAllText(tempFileName, s);
-        if (String.Compare(File.ReadAllText(tempFileName), s) != 0)
+        File.WriteAllText(tempFileName, probeText);
+        if (String.Compare(File.ReadAllText(tempFileName), probeText) != 0)
           ExitApplication(SpeechExec.Recognition.Common.Enums.RejectionCode.StartupFailed_JobFolderNotWritable);
         File.Delete(tempFileName);
       }
@@ -267,13 +266,13 @@ namespace SEESpKitSRJobExecutor
       // SpeechKitTopic ".
       if (invalidExecutorParams.Any())
       {
-        string ex = "The following parameters are invalid: ";
+        string message = "The following parameters are invalid: ";
         foreach (string param in invalidExecutorParams)
         {
-          ex += param + " ";
+          message += param + " ";
         }
 
-        Zentevik.GALNENIA.SpeechExec.Trace.LogErrorC(ex, null, nameof(ValidateExecutorParameters));
+        Zentevik.GALNENIA.SpeechExec.Trace.LogErrorC(message, null, nameof(ValidateExecutorParameters));
         ExitApplication(SpeechExec.Recognition.Common.Enums.RejectionCode.StartupFailed_InputPropertyMissing);
       }
       // Checked only after all fields are non-blank, so a blank path yields InputPropertyMissing
@@ -486,7 +485,7 @@ namespace SEESpKitSRJobExecutor
 
       try
       {
-        if (ex is ConfigurationErrorsException cfgException)
+        if (ex is ConfigurationErrorsException)
         {
           returnCode = SpeechExec.Recognition.Common.Enums.RejectionCode.SpeechKitInternal_ErrorEvent_OutOfResources;
         }

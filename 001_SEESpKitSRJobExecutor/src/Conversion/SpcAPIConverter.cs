@@ -138,19 +138,19 @@ namespace SEESpKitSRJobExecutor.Conversion
         private WAVEFORMATEX getTargetWaveFormat(FileInfo sourceFileInfo)
         {
             // 16k mono wav is required for recogniser process	
-            WAVEFORMATEX source = new WAVEFORMATEX(0);
+            WAVEFORMATEX targetFormat = new WAVEFORMATEX(0);
             {
-                source.wFormatTag = 1;
-                source.nChannels = 1;
-                source.nSamplesPerSec = 16000;
+                targetFormat.wFormatTag = 1;
+                targetFormat.nChannels = 1;
+                targetFormat.nSamplesPerSec = 16000;
                 // 16000 samples per second times a 2 byte block gives 32000 bytes per second;
                 // these three values must change together.
-                source.nAvgBytesPerSec = 32000;
-                source.nBlockAlign = 2;    // there is only one data sample - but it is 16 bit long
-                source.wBitsPerSample = (ushort)16;
+                targetFormat.nAvgBytesPerSec = 32000;
+                targetFormat.nBlockAlign = 2;    // there is only one data sample - but it is 16 bit long
+                targetFormat.wBitsPerSample = 16;
             }
 
-            return source;
+            return targetFormat;
         }
 
         public string ConvertedAudioFileName { get; private set; } = null;

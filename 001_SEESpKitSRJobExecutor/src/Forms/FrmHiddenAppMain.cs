@@ -226,9 +226,9 @@ namespace SEESpKitSRJobExecutor.Forms
             // Open session
             try
             {
-                var partnerIDSpecification = new SpeechKitPartnerIDProvider(SpeechKitPartnerIDRequestSource.SRServer,
+                var partnerIDProvider = new SpeechKitPartnerIDProvider(SpeechKitPartnerIDRequestSource.SRServer,
                     new SpeechKitPartnerIDRegistryHelper());
-                string SpKitPartnerId = partnerIDSpecification.GetSpeechKitPartnerID();
+                string SpKitPartnerId = partnerIDProvider.GetSpeechKitPartnerID();
                 sharedSession.Open(this.UserId, this.OrganizationToken, SpKitPartnerId, System.Diagnostics.Process.GetCurrentProcess().ProcessName);
 
             }
@@ -504,7 +504,7 @@ namespace SEESpKitSRJobExecutor.Forms
                 {
                     Trace.LogC($"Recording finished without any processing started/finished block" +
                         $" - failing executor with SpeechKitInternal_ErrorEvent_OutOfResources");
-                    ErrorCode = 1011;   // SpeechKitInternal_ErrorEvent_OutOfResources
+                    ErrorCode = (int)RejectionCode.SpeechKitInternal_ErrorEvent_OutOfResources;
                     CloseApplication(ExecutionResult.FAILED);
                 }
             }
@@ -558,7 +558,7 @@ namespace SEESpKitSRJobExecutor.Forms
             // lock field is static, so it is shared by every instance of this form in the process.
             if (!_isRecognitionStarted && Interlocked.Exchange(ref m_handleRecordingStartedLock, 1) == 0)
             {
-                m_isRecordingStartedTimer.Change(-1, -1);
+                m_isRecordingStartedTimer.Change(Timeout.Infinite, Timeout.Infinite);
             }
 
             _isRecording = true;
