@@ -78,12 +78,12 @@ namespace SEESpKitSRJobExecutor
         new System.Globalization.CultureInfo("en-US");
 
       // OnUnhandledWinFormsApplicationThreadException is attached to catch Application.ThreadException event (for UI exception) and handle exit there
-      Application.ThreadException += new ThreadExceptionEventHandler(OnUnhandledWinFormsApplicationThreadException);
+      Application.ThreadException += OnUnhandledWinFormsApplicationThreadException;
       // This must run before any window or control is created, or WinForms throws.
       Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException); // this is needed to be sure about that .NET will not handle the unhandled exception
 
       // OnUnhandledCurrentDomainException is attached to catch UnhandledExceptionMode event (for non UI exception) and handle exit there
-      AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledCurrentDomainException);
+      AppDomain.CurrentDomain.UnhandledException += OnUnhandledCurrentDomainException;
 
       // We need an own Dispatcher that is running for UI exception handling
       // We start a dispatcher
@@ -93,7 +93,7 @@ namespace SEESpKitSRJobExecutor
       wpfApp.ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
       // OnUnhandledWPFApplicationThreadException is attached to catch Current.DispatcherUnhandledException UI exception in the dispatcher below and handle exit there
-      WinApp.Current.DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(OnUnhandledWPFApplicationThreadException);
+      WinApp.Current.DispatcherUnhandledException += OnUnhandledWPFApplicationThreadException;
 
       // We need to make sure that the input parameter is right
       CheckCommandLineArguments(args);
@@ -617,7 +617,7 @@ namespace SEESpKitSRJobExecutor
           }
 
           // Detached so exceptions raised while shutting down do not re-enter the exit path.
-          try { WinApp.Current.DispatcherUnhandledException -= new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(OnUnhandledWPFApplicationThreadException); }
+          try { WinApp.Current.DispatcherUnhandledException -= OnUnhandledWPFApplicationThreadException; }
           catch { }
         }
       }

@@ -44,9 +44,6 @@ namespace SEESpKitSrServerImpl.Helpers
 
     public Action<List<SRServerPrecondition>>[] GetNonBlockingPreconditionFunctions()
     {
-      // This instance is never used; each non-blocking check creates its own.
-      var commonPreconditions = new CommonPreconditions(null);
-
       var preconditionsFunctions = new Action<List<SRServerPrecondition>>[]
       {
         CheckDictationPropertyDefinitions,
@@ -202,8 +199,8 @@ namespace SEESpKitSrServerImpl.Helpers
       SpeechKitSettings.I.MaxNumberOfSRJobs = GetNormalizedSpeechKitSettingValue(SettingIDs.SR_SpeechKit_SRServerMaxNumberOfJobs, minValue: 1, maxValue: 50, defaultValue: 2, prereqs);
       SpeechKitSettings.I.MaxNumberOfRetries = GetNormalizedSpeechKitSettingValue(SettingIDs.SR_SpeechKit_SRServerMaxNumberOfRetries, minValue: 1, maxValue: 5, defaultValue: 1, prereqs);
       SpeechKitSettings.I.ExtraTimeoutInSeconds = GetNormalizedSpeechKitSettingValue(SettingIDs.SR_SpeechKit_SRServerExtraTimeoutInSeconds, minValue: 0, maxValue: 600, defaultValue: 60, prereqs);
-      // The factor appears to be a percentage with a range of 110 to 1000; the default of 125
-      // would mean 1.25 times the audio length.
+      // The factor is a percentage of the audio length, 110 to 1000; the default of 125 means
+      // 1.25 times the audio length.
       SpeechKitSettings.I.AudioLengthBasedTimeoutFactor = GetNormalizedSpeechKitSettingValue(SettingIDs.SR_SpeechKit_SRServerAudioLengthBasedTimeoutFactor, minValue: 110, maxValue: 1000, defaultValue: 125, prereqs);
     }
 

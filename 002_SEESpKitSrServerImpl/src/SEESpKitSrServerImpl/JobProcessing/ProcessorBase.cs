@@ -80,7 +80,7 @@ namespace SEESpKitSrServerImpl.JobProcessing
             LogEnterC(jobTempFolderPath ?? "");
 
             // Retry count handed to the directory delete helper.
-            uint _retryMax = 20;
+            uint retryMax = 20;
             return Task.Run(() =>
             {
                 CleanUpResult result = CleanUpResult.Success;
@@ -92,7 +92,7 @@ namespace SEESpKitSrServerImpl.JobProcessing
                     {
                         return CleanUpResult.Success;
                     }
-                    DirectoryHelper.deleteDirectory(jobTempFolderPath, true, _retryMax);
+                    DirectoryHelper.deleteDirectory(jobTempFolderPath, true, retryMax);
                 }
                 catch (Exception ex)
                 {

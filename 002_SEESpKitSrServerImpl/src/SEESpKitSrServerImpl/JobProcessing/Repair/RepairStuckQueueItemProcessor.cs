@@ -114,7 +114,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.Repair
         }
 
         // (We don't want to block the app shut-down for too long...)
-        internal void waitForCleanUpTasksSafe(List<Task> cleanupTasks, TimeSpan waitUntil)
+        internal void waitForCleanUpTasksSafe(List<Task> cleanupTasks, TimeSpan timeout)
         {
             Trace.LogEnterC();
             try
@@ -123,10 +123,10 @@ namespace SEESpKitSrServerImpl.JobProcessing.Repair
                 {
                     try
                     {
-                        Trace.Log($"Waiting for clean-up tasks with timeout: {waitUntil.TotalSeconds}...");
+                        Trace.Log($"Waiting for clean-up tasks with timeout: {timeout.TotalSeconds}...");
                         // WaitAll returns false on timeout without throwing; exceptions from
                         // faulted tasks are thrown and caught below.
-                        Task.WaitAll(cleanupTasks.ToArray(), waitUntil);
+                        Task.WaitAll(cleanupTasks.ToArray(), timeout);
                     }
                     finally
                     {

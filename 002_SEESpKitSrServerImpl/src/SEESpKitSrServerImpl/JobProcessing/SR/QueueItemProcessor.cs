@@ -131,7 +131,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.SR
                 // An exception during the check fails the item like any other start failure.
                 TrySetQueueItemAsFailed(nextQueueItem, RejectionCode.IntermittentError);
                 m_taskList.Remove(nextQueueItem);
-                return; // we should not get to this point...
+                return;
             }
 
             // The item is marked started once here and again with the real process start time
@@ -240,9 +240,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.SR
             {
                 try
                 {
-                    var file = "";
-                    file = nextQueueItem?.OriginalAudioFilePath;
-                    Trace.LogError($"Unexpected exception when starting SR job: {file}", ex);
+                    Trace.LogError($"Unexpected exception when starting SR job: {nextQueueItem?.OriginalAudioFilePath}", ex);
 
                     // Try to find & clean-up corresponding process wrapper if there's any:
 
@@ -347,9 +345,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.SR
                 throw;
             }
 
-            var exeFileFullSpec = Path.Combine(SEESpKitSRServerImplLocation, "SpeechKit", SEESpKitSRJobExecutor_ExeName);
-
-            return exeFileFullSpec;
+            return Path.Combine(SEESpKitSRServerImplLocation, "SpeechKit", SEESpKitSRJobExecutor_ExeName);
         }
 
 
@@ -418,13 +414,13 @@ namespace SEESpKitSrServerImpl.JobProcessing.SR
 
             // The list is read from user settings on every call, so edits take effect for the next
             // dictation.
-            DSSKLanguageAndTopics command = SpeechKitProfileHelper.LoadSpeechKitLanguageAndTopics(UserSettingsController.I
+            DSSKLanguageAndTopics languageAndTopics = SpeechKitProfileHelper.LoadSpeechKitLanguageAndTopics(UserSettingsController.I
                                .GetStringItem(SettingIDs.SR_SpeechKit_LanguageAndTopicsList)
                                .Value);
 
-            if (command != null)
+            if (languageAndTopics != null)
             {
-                return SpeechKitProfileHelper.GetSpeechKitLanguageAndTopicsAsCombinedList(command);
+                return SpeechKitProfileHelper.GetSpeechKitLanguageAndTopicsAsCombinedList(languageAndTopics);
             }
 
             return new SpeechKitLanguageAndTopicCombinedItem[0];

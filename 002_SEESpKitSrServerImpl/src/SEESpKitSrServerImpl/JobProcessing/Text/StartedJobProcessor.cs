@@ -265,9 +265,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.Text
             }
             catch (Exception ex)
             {
-                var queueItemString = "";
-                queueItemString = finishedQueueItem?.ToString();
-                $"Unexpected exception when trying to finalize SR job: {queueItemString}".LogError(ex);
+                $"Unexpected exception when trying to finalize SR job: {finishedQueueItem?.ToString()}".LogError(ex);
                 // Every exception while finalizing ends as ProcessingErrorCanNotFinalize, so the
                 // item is never left as running.
                 this.TrySetQueueItemAsFailed(finishedQueueItem, RejectionCode.ProcessingErrorCanNotFinalize);
@@ -312,7 +310,7 @@ namespace SEESpKitSrServerImpl.JobProcessing.Text
                 if (SEETelemetry.IsActive)
                 {
                     SEETelemetry.TrackEvent(SEETelemetryConstants.SEETelemetryEvent_SRServerJobFinishedSuccessfully,
-                        ("SRJobType", (object)"SpeechKit"));
+                        ("SRJobType", "SpeechKit"));
                 }
             }
             catch (Exception ex)

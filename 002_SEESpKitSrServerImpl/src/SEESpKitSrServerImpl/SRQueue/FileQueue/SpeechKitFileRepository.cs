@@ -88,8 +88,8 @@ namespace SEESpKitSrServerImpl.SRQueue.FileQueue
 
             // order by LastProcessAttemptDateTime ascending -> rotate items in the queue
             var itemAvailableForProcess = _dictationsAvailableInWatchedFolder?
-                                        .Where(itState => itState.Value.State == enDictationState.WaitingForSR && itState.Value.LastProcessAttemptDateTimeUTC < DateTime.UtcNow - TimeSpan.FromSeconds(m_queueProcessingRetryDelayInSeconds))
-                                        .OrderBy(itLastProcDate => itLastProcDate.Value.LastProcessAttemptDateTimeUTC)
+                                        .Where(item => item.Value.State == enDictationState.WaitingForSR && item.Value.LastProcessAttemptDateTimeUTC < DateTime.UtcNow - TimeSpan.FromSeconds(m_queueProcessingRetryDelayInSeconds))
+                                        .OrderBy(item => item.Value.LastProcessAttemptDateTimeUTC)
                                         .FirstOrDefault().Value?.CreateCopy();
 
             if (itemAvailableForProcess != null)
@@ -125,8 +125,8 @@ namespace SEESpKitSrServerImpl.SRQueue.FileQueue
         {
             Trace.LogEnterC();
 
-            string machineName = SpeechExecEnvironment.I.UserName;
-            return machineName.ToLower().Trim() + "-SPSSpeechKitSRServer";
+            string userName = SpeechExecEnvironment.I.UserName;
+            return userName.ToLower().Trim() + "-SPSSpeechKitSRServer";
         }
 
         public void TrySetQueueItemAsWaiting(SRQueueItem srQueueItem, RejectionCode errorCode = RejectionCode.eRejUnknown)
@@ -165,7 +165,7 @@ namespace SEESpKitSrServerImpl.SRQueue.FileQueue
             srQueueItem.QueuedForRecognitionByCommaPlusWhitespaceSeparatedList = m_partialQueueManager.GetModifiedIsQueuedByValue(srQueueItem.QueuedForRecognitionByCommaPlusWhitespaceSeparatedList,
                                                                                                                                     GetSpeechKitServerUserStringForQueuedByValue(),
                                                                                                                                     false);
-            var removedItem = TryRemoveItemFromQueueAndReturnRemovedItem(srQueueItem.ItemID);
+            TryRemoveItemFromQueueAndReturnRemovedItem(srQueueItem.ItemID);
             TryUpdateDictationPropertiesOnFileWithMappedRejectionCode(srQueueItem, RejectionCode.eRejSuccess);
         }
 
@@ -185,7 +185,7 @@ namespace SEESpKitSrServerImpl.SRQueue.FileQueue
 
             if (srQueueItem.State == enDictationState.SrFailed)
             {
-                var removedItem = TryRemoveItemFromQueueAndReturnRemovedItem(srQueueItem.ItemID);
+                TryRemoveItemFromQueueAndReturnRemovedItem(srQueueItem.ItemID);
             }
 
             if (errorCode != RejectionCode.eRejDictationCancelled)
@@ -277,14 +277,11 @@ namespace SEESpKitSrServerImpl.SRQueue.FileQueue
         {
             Trace.LogEnterC($"{nameof(dictPropDictationIDAsString)}: {dictPropDictationIDAsString}");
 
-            Guid result;
-            var isValid = Guid.TryParse(dictPropDictationIDAsString, out result);
+            if (!Guid.TryParse(dictPropDictationIDAsString, out Guid dictationID)) return;
 
-            if (!isValid) return;
-
-            if (result != srQueueItem.DictationID)
+            if (dictationID != srQueueItem.DictationID)
             {
-                srQueueItem.DictationID = result;
+                srQueueItem.DictationID = dictationID;
             }
         }
 

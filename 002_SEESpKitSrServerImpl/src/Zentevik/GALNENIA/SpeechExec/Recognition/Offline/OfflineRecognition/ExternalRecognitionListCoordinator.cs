@@ -31,7 +31,7 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
 
             // The subscription is made once here and never removed, so this instance stays
             // reachable from the source for as long as the source lives.
-            this._externalRecognitionListSource.NewDictationArrived += new System.Action<IDictationProperty>(OnNewDictationArrived);
+            this._externalRecognitionListSource.NewDictationArrived += OnNewDictationArrived;
         }
 
         private void OnNewDictationArrived(IDictationProperty dictProp)
@@ -112,9 +112,6 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
         /// <returns>If we support the type of dictation or not (check through the return type of the function.</returns>
         private RejectionCode CheckDictationSupported(IDictationProperty dictProp)
         {
-            // Assume supported, get a false negative, try to understand it from rejection code.
-            var rejectCode = RejectionCode.NONE;
-
             // Accept test mail for offline
             if (_queueManagerController.IsSrServerTestEmailDictation(Path.GetFileName(dictProp.DictationFileName).ToLower())) return RejectionCode.NONE;
 
@@ -132,7 +129,7 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
                 return LogAndReturnRejectCode(dictProp, RejectionCode.DICTATION_IS_NEW);
             }
 
-            return rejectCode;
+            return RejectionCode.NONE;
         }
 
         /// <summary>

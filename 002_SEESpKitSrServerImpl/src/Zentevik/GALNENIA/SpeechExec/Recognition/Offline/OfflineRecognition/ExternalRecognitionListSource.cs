@@ -22,7 +22,7 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
         {
             Trace.LogDebug("ExternalRecognitionListSource");
             this._dictationSource = dictationSource;
-            this._dictationSource.NewDictationArrived += new System.Action<IDictationProperty>(OnNewDictationArrived);
+            this._dictationSource.NewDictationArrived += OnNewDictationArrived;
             // An empty path means nothing is being watched. StopExistingWatcherIfNeeded and
             // OnNewDictationArrived both treat a blank path as "not set".
             this._sourcePath = "";
@@ -112,7 +112,7 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
                 {
                     // The underlying watcher only takes recursive or not. The exact depth limit is
                     // enforced afterwards in IsDictationPathValid.
-                    bool watchSubDirectories = (int)watchedSubfolderHierarchyLevels != 0; // any level of recursion
+                    bool watchSubDirectories = watchedSubfolderHierarchyLevels != FileSystemWatcherSubfolderHierarchyLevelsEnum.None; // any level of recursion
 
                     this._dictationSource.StartWatch(_sourcePath, out string sourceId, watchSubDirectories);
                     SourceID = sourceId;
@@ -169,7 +169,7 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
                 if (sourceFolderDictationIsFrom != sourcePathLowerTrim)
                 {
                     //ALL hierarchy levels
-                    if (10000 == (int)_watchedSubfolderHierarchyLevels) return true;     // any level of recursion
+                    if (FileSystemWatcherSubfolderHierarchyLevelsEnum.All == _watchedSubfolderHierarchyLevels) return true;     // any level of recursion
 
                     //We do support only 2 levels at the moment.
                     if (FileSystemWatcherSubfolderHierarchyLevelsEnum.One == _watchedSubfolderHierarchyLevels)
@@ -178,9 +178,7 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
                         // example, with source c:\in, c:\in\a passes and c:\in\a\b does not.
                         var source = new DirectoryInfo(sourceFolderDictationIsFrom);
                         var destination = new DirectoryInfo(sourcePathLowerTrim);
-                        var hierarchiResult = (source.Parent.FullName == destination.FullName);
-
-                        return hierarchiResult;
+                        return source.Parent.FullName == destination.FullName;
                     }
 
                     return false;

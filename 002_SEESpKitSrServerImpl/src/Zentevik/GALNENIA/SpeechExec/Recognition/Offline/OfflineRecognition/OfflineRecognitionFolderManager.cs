@@ -62,9 +62,9 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
             m_dictPropController = dictPropController;
             m_dictPropController.GetDirectoryController(ref m_dirController);
             
-            m_dictPropController.NewDictationEvent += new NewDictationDelegate(DictPropController_NewDictationEvent);
-            m_dictPropController.DeletedDictationEvent += new DeletedDictationDelegate(DictPropController_DeletedDictationEvent);
-            m_dictPropController.ChangedStateDirectoryEvent += new ChangedStateDirectoryDelegate(DictPropController_ChangedStateDirectoryEvent);
+            m_dictPropController.NewDictationEvent += DictPropController_NewDictationEvent;
+            m_dictPropController.DeletedDictationEvent += DictPropController_DeletedDictationEvent;
+            m_dictPropController.ChangedStateDirectoryEvent += DictPropController_ChangedStateDirectoryEvent;
         }
 
         public void Deinitialize(bool deinitDictPropController = true)
@@ -74,15 +74,15 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
             {
                 StopConnectionStateHandler();
 
-                var dictionaryPropertyController = m_dictPropController;
-                if (dictionaryPropertyController != null)
+                var dictPropController = m_dictPropController;
+                if (dictPropController != null)
                 {
-                    dictionaryPropertyController.NewDictationEvent -= new NewDictationDelegate(DictPropController_NewDictationEvent);
-                    dictionaryPropertyController.DeletedDictationEvent -= new DeletedDictationDelegate(DictPropController_DeletedDictationEvent);
-                    dictionaryPropertyController.ChangedStateDirectoryEvent -= new ChangedStateDirectoryDelegate(DictPropController_ChangedStateDirectoryEvent);
+                    dictPropController.NewDictationEvent -= DictPropController_NewDictationEvent;
+                    dictPropController.DeletedDictationEvent -= DictPropController_DeletedDictationEvent;
+                    dictPropController.ChangedStateDirectoryEvent -= DictPropController_ChangedStateDirectoryEvent;
                     if (deinitDictPropController)
                     {
-                        dictionaryPropertyController.DeInitialize();
+                        dictPropController.DeInitialize();
                     }
                 }
             }
@@ -138,7 +138,7 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
             // The previous handler is stopped and detached before it is replaced.
             StopConnectionStateHandler();
             m_connectionStateHandler = new ConnectionStateHandler(directoryPath, timerIntervalInMiliseconds);
-            m_connectionStateHandler.ConnectionStateEvent += new ConnectionStateEventHandler(ConnectionStateHandler_ConnectionStateEvent);
+            m_connectionStateHandler.ConnectionStateEvent += ConnectionStateHandler_ConnectionStateEvent;
             m_connectionStateHandler.Start(false);
         }
 
@@ -149,7 +149,7 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
             if (m_connectionStateHandler != null)
             {
                 m_connectionStateHandler.Stop();
-                m_connectionStateHandler.ConnectionStateEvent -= new ConnectionStateEventHandler(ConnectionStateHandler_ConnectionStateEvent);
+                m_connectionStateHandler.ConnectionStateEvent -= ConnectionStateHandler_ConnectionStateEvent;
             }
         }
 
@@ -201,9 +201,7 @@ namespace Zentevik.GALNENIA.SpeechExec.Recognition.Offline.OfflineRecognition
 
             int dirHandle = -1;
 
-            string sWatchFolderPath = folderItem.Path;
-            sWatchFolderPath = DirectoryHelper.resolvePath(sWatchFolderPath);
-            string sLowerFolderPath = sWatchFolderPath.Trim().ToLower();
+            string sLowerFolderPath = DirectoryHelper.resolvePath(folderItem.Path).Trim().ToLower();
             // A path that resolves to empty or whitespace is never watched. In that case the
             // watched-folder info stays unchanged.
             if (sLowerFolderPath == "")
