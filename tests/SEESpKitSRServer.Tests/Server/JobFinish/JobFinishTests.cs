@@ -19,7 +19,7 @@ using Zentevik.GALNENIA.SpeechExec.DictController;
 namespace SEESpKitSRServer.Tests.Server.JobFinish
 {
   /// <summary>
-  /// Issue 6: started jobs finished by StartedJobProcessor.ProcessItems as the server's loop builds
+  /// Started jobs finished by StartedJobProcessor.ProcessItems as the server's loop builds
   /// it, over short-lived /bin/sh processes standing in for the executor, and the loop's shutdown.
   /// </summary>
   [Collection("Server settings")]

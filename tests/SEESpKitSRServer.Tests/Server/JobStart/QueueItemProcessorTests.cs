@@ -21,7 +21,7 @@ using Zentevik.GALNENIA.SpeechExec.DictController;
 namespace SEESpKitSRServer.Tests.Server.JobStart
 {
   /// <summary>
-  /// Issue 5: a dictation queued from the watched folder goes through
+  /// A dictation queued from the watched folder goes through
   /// QueueItemProcessor.ProcessQueueItem, as the server's loop hands it over.
   /// </summary>
   [Collection("Server settings")]
